@@ -1,0 +1,168 @@
+using System;
+namespace KFileUploadPlus
+{
+	public sealed class ProgressBar
+	{
+		private string guid;
+		private double nTransferRate;
+		private int nTotalTimeRequiredInSec;
+		private bool IsLicenseValid=true;
+		private int nTotalBytes=0;
+		public ProgressBar(string guid)
+		{
+			this.guid =guid;			
+			nTransferRate = 0;
+			nTotalTimeRequiredInSec=0;
+			StartTime();
+		}
+		
+
+		/// <summary> 
+		/// To Get Total File  Size. 
+		/// </summary>
+		public int TotalBytes()
+		{		
+			if(IsLicenseValid==false)
+				return 0;
+			if(nTotalBytes==0 && UploadModule.GetTotalSize(guid)!=null)
+			{
+				nTotalBytes = (int)UploadModule.GetTotalSize(guid);
+			}
+			return nTotalBytes;
+
+		}
+		/// <summary> 
+		/// To Get Uploaded Byte. 
+		/// </summary>
+		public long UploadedBytes()
+		{
+			if(IsLicenseValid==false)
+				return 0;
+			long nUploadedBytes=0;
+			if(UploadModule.GetCurrentSize(guid)!=null)
+			{
+				nUploadedBytes = (long)UploadModule.GetCurrentSize(guid);
+			}			
+			return nUploadedBytes;
+
+		}
+		/// <summary> 
+		/// To Get Current File Byte. 
+		/// </summary>
+		public long CurrentFileBytes()
+		{
+			return 0;	
+		}
+		/// <summary>
+		/// To Get Transfer Rate.
+		/// </summary>
+		public double TransferRate()
+		{				
+			DateTime startTime = DateTime.Parse(StartTime());
+			TimeSpan span = DateTime.Now - startTime; 
+			if(span.TotalSeconds != 0)
+			{
+				nTransferRate = UploadedBytes() / span.TotalSeconds; 
+			}
+			return nTransferRate;
+		}
+		
+		/// <summary>
+		/// To Test whether File Upload Completed or not.
+		/// </summary>		
+		public bool IsUploadComplete( )
+		{
+			bool bComplete = false;			
+			bComplete = (bool)UploadModule.IsUploadCompleted(guid);
+			if(bComplete == true)
+			{
+				System.Threading.Thread.Sleep(2000);
+				bComplete = (bool)UploadModule.IsUploadCompleted(guid);			
+			}
+			return bComplete ;
+			
+		}
+		public string StartTime()
+		{
+			string StartTime ="";
+			if(UploadModule.GetStartTime(guid) != null)
+			{
+				StartTime = (string)UploadModule.GetStartTime(guid);				
+			}
+				
+			if (StartTime.IndexOf("ValmeRio") >=0 )
+				IsLicenseValid=false;
+			else
+				IsLicenseValid=true;
+			return StartTime;
+		}
+		/// <summary>
+		/// To Get Totol Time Required For This File in Sec.
+		/// </summary>
+		public int TotalTimeRequired()
+		{
+			
+			if(nTransferRate != 0)
+			{				
+				nTotalTimeRequiredInSec = (int)(TotalBytes() / TransferRate());
+			}
+			return nTotalTimeRequiredInSec;			
+		}
+		/// <summary>
+		/// To Get Progress Completed in per.
+		/// </summary>
+		public int Progress()
+		{
+			int nPersentComplete = 0;
+			if(TotalBytes() != 0)
+			{
+				nPersentComplete = (int)(((double)UploadedBytes() / TotalBytes()) * 100);
+			}			
+			return nPersentComplete;
+		}
+		/// <summary>
+		/// To Get Current File Name.
+		/// </summary>	
+		public string CurrentFileName()
+		{
+			return (string)UploadModule.GetCurrentFileName(guid);;
+		}
+
+		public int TimeLeft()
+		{
+			string StartTime = this.StartTime();
+
+			DateTime CompleteTime = DateTime.Parse(StartTime);
+			CompleteTime=CompleteTime.AddSeconds((double)this.TotalTimeRequired());
+
+			TimeSpan TimeLeftTmp=CompleteTime- DateTime.Now;
+			if(TimeLeftTmp.Seconds<0)
+				return TotalTimeRequired();
+			return (int)TimeLeftTmp.TotalSeconds;
+		}
+		/// <summary>
+		/// To Get Current Stage Information.
+		/// </summary>
+		public string GetInfo( )
+		{			
+			return UploadUtil.Status[(int)UploadModule.GetStatus(guid)];
+		}
+		public bool CancelUpload()
+		{
+			if (((UploadStatus)UploadModule.GetStatus(guid) != UploadStatus.Canceling)
+				&&
+				((UploadStatus)UploadModule.GetStatus(guid) != UploadStatus.Canceled)
+				&&
+				((UploadStatus)UploadModule.GetStatus(guid) != UploadStatus.Completed))
+			{
+				UploadModule um=(UploadModule)UploadModule.GetUploadModule(guid) ;
+				um.Status = UploadStatus.Canceling;
+			}
+			
+			return true;
+		}
+		
+		
+		
+	}
+}

@@ -1,0 +1,62 @@
+using System; 
+using KFileUploadPlus;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using System.Web.UI.HtmlControls;
+
+namespace Fileupload
+{
+	/// <summary>
+	/// Summary description for WebForm2.
+	/// </summary>
+	public class WebForm2 : System.Web.UI.Page
+	{
+		/// <summary>
+		/// These labels and literals are only declared; Page_Load sets none of them, so the markup
+		/// alone gives them their content.
+		/// </summary>
+		protected System.Web.UI.WebControls.Label lblPerCentage;
+		protected System.Web.UI.WebControls.Literal littotallen;
+		protected System.Web.UI.WebControls.Literal litcontent;
+		protected System.Web.UI.WebControls.Literal litTrasRate;
+		protected System.Web.UI.WebControls.Literal litTimeRequired;
+		protected System.Web.UI.WebControls.Literal litTimeLeft;
+		protected System.Web.UI.WebControls.Literal litTransferRate;
+		protected System.Web.UI.WebControls.Literal litMinite;
+		protected System.Web.UI.WebControls.Literal litSeconds;
+		protected System.Web.UI.WebControls.Literal litInformation;
+		protected System.Web.UI.WebControls.Literal litCurFileName;
+		protected System.Web.UI.WebControls.Literal litStartTime;
+	
+		#region Web Form Designer generated code
+		private void Page_Load(object sender, System.EventArgs e)
+		{
+			
+		}
+	
+		/// <summary>
+		/// InitializeComponent attaches Page_Load, and calling it before base.OnInit keeps that
+		/// handler in place before Load fires.
+		/// </summary>
+		protected override void OnInit(EventArgs e)
+		{
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{    
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+		#endregion
+
+		
+	}
+}
