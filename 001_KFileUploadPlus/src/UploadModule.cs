@@ -547,6 +547,12 @@ namespace KFileUploadPlus
 				type.GetField("_preloadedContent", flags).SetValue(request, textParts);
 				type.GetField("_preloadedContentRead", flags).SetValue(request, true);
 			}
+			else
+			{
+				// Mono has no ISAPIWorkerRequest: its HttpRequest reads the form from input_stream,
+				// and its form parser calls GetBuffer.
+				typeof(HttpRequest).GetField("input_stream", flags).SetValue(HttpContext.Current.Request, new System.IO.MemoryStream(textParts, 0, textParts.Length, false, true));
+			}
 		}
 	}
 }

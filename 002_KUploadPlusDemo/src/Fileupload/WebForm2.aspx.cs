@@ -15,8 +15,8 @@ namespace Fileupload
 	public class WebForm2 : System.Web.UI.Page
 	{
 		/// <summary>
-		/// These labels and literals are only declared; Page_Load sets none of them, so the markup
-		/// alone gives them their content.
+		/// Page_Load fills these labels and literals with the progress that ProgressBar reports
+		/// for the upload of the guid in the query string.
 		/// </summary>
 		protected System.Web.UI.WebControls.Label lblPerCentage;
 		protected System.Web.UI.WebControls.Literal littotallen;
@@ -34,7 +34,20 @@ namespace Fileupload
 		#region Web Form Designer generated code
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			
+			ProgressBar progressBar = new ProgressBar(Request.QueryString["guid"]);
+			lblPerCentage.Text = progressBar.Progress().ToString();
+			littotallen.Text = progressBar.TotalBytes().ToString();
+			litcontent.Text = progressBar.UploadedBytes().ToString();
+			litTrasRate.Text = ((int)progressBar.TransferRate()).ToString();
+			litTransferRate.Text = litTrasRate.Text;
+			litTimeRequired.Text = progressBar.TotalTimeRequired().ToString();
+			int timeLeft = progressBar.TimeLeft();
+			litTimeLeft.Text = timeLeft.ToString();
+			litMinite.Text = (timeLeft / 60).ToString();
+			litSeconds.Text = (timeLeft % 60).ToString();
+			litInformation.Text = progressBar.GetInfo();
+			litCurFileName.Text = HttpUtility.HtmlEncode(progressBar.CurrentFileName());
+			litStartTime.Text = progressBar.StartTime();
 		}
 	
 		/// <summary>
