@@ -58,7 +58,9 @@ namespace KFileUploadPlus
 		/// </summary>
 		public double TransferRate()
 		{				
-			DateTime startTime = DateTime.Parse(StartTime());
+			DateTime startTime;
+			if(!DateTime.TryParse(StartTime(), out startTime))
+				return nTransferRate;
 			TimeSpan span = DateTime.Now - startTime; 
 			if(span.TotalSeconds != 0)
 			{
@@ -102,7 +104,7 @@ namespace KFileUploadPlus
 		public int TotalTimeRequired()
 		{
 			
-			if(nTransferRate != 0)
+			if(TransferRate() != 0)
 			{				
 				nTotalTimeRequiredInSec = (int)(TotalBytes() / TransferRate());
 			}
@@ -132,11 +134,13 @@ namespace KFileUploadPlus
 		{
 			string StartTime = this.StartTime();
 
-			DateTime CompleteTime = DateTime.Parse(StartTime);
+			DateTime CompleteTime;
+			if(!DateTime.TryParse(StartTime, out CompleteTime))
+				return TotalTimeRequired();
 			CompleteTime=CompleteTime.AddSeconds((double)this.TotalTimeRequired());
 
 			TimeSpan TimeLeftTmp=CompleteTime- DateTime.Now;
-			if(TimeLeftTmp.Seconds<0)
+			if(TimeLeftTmp.TotalSeconds<0)
 				return TotalTimeRequired();
 			return (int)TimeLeftTmp.TotalSeconds;
 		}
@@ -145,18 +149,23 @@ namespace KFileUploadPlus
 		/// </summary>
 		public string GetInfo( )
 		{			
+			if(UploadModule.GetStatus(guid) == null)
+				return "";
 			return UploadUtil.Status[(int)UploadModule.GetStatus(guid)];
 		}
 		public bool CancelUpload()
 		{
-			if (((UploadStatus)UploadModule.GetStatus(guid) != UploadStatus.Canceling)
+			if ((UploadModule.GetStatus(guid) != null)
+				&&
+				((UploadStatus)UploadModule.GetStatus(guid) != UploadStatus.Canceling)
 				&&
 				((UploadStatus)UploadModule.GetStatus(guid) != UploadStatus.Canceled)
 				&&
 				((UploadStatus)UploadModule.GetStatus(guid) != UploadStatus.Completed))
 			{
 				UploadModule um=(UploadModule)UploadModule.GetUploadModule(guid) ;
-				um.Status = UploadStatus.Canceling;
+				if(um != null)
+					um.Status = UploadStatus.Canceling;
 			}
 			
 			return true;

@@ -115,7 +115,7 @@ namespace KFileUploadPlus
 			{
 				
 				rwl.AcquireReaderLock(1000);
-				return (bool)HttpContext.Current.Application[guid+"completeKey"];
+				return (bool)(HttpContext.Current.Application[guid+"completeKey"] ?? false);
 			}
 			finally
 			{
@@ -477,6 +477,13 @@ namespace KFileUploadPlus
 				CurrentSize = null;
 				TransfterRate=null;
 				StartTime=null;
+			}
+			// The upload's request and module objects are read only while its request runs;
+			// its progress and status stay for the progress page.
+			if(RequestKey != null)
+			{
+				KRequest = null;
+				UploadModuleObject = null;
 			}
 		}
 

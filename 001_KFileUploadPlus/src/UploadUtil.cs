@@ -28,9 +28,10 @@ namespace KFileUploadPlus
 		{
 			try
 			{
-			StreamWriter sw = File.AppendText(strPath);
+			using(StreamWriter sw = File.AppendText(strPath))
+			{
 			sw.WriteLine(strLine);
-			sw.Close();
+			}
 			}
 			catch(Exception ex)
 			{
@@ -41,12 +42,14 @@ namespace KFileUploadPlus
 		{
 			try
 			{
-			FileStream fs1 = new FileStream(strPath, FileMode.Append, FileAccess.Write,FileShare.ReadWrite,1024, true); 
+			using(FileStream fs1 = new FileStream(strPath, FileMode.Append, FileAccess.Write,FileShare.ReadWrite,1024, true))
+			{
 			fs1.Write(b,0,b.Length); 
-			fs1.Close(); 
+			}
 			}
 			catch(Exception)
 			{
+				throw;
 			}
 		}
 
@@ -96,22 +99,22 @@ namespace KFileUploadPlus
 					strResult=strResult + "<table border=1 align=center width='75%'>";
 					strResult=strResult +"<tr>"; 
 					strResult=strResult + "<td><b>Source Location </b></td>";
-					strResult=strResult + "<td>"+report.SourceLocation + "</td>"; 
-					strResult=strResult + "<tr>"; 
+					strResult=strResult + "<td>"+HttpUtility.HtmlEncode(report.SourceLocation) + "</td>"; 
 					strResult=strResult +"</tr>"; 
+					strResult=strResult + "<tr>"; 
 					strResult=strResult + "<td><b>Destination Location</b></td>";
-					strResult=strResult + "<td>"+report.DestinationLocation + "</td>" ; 
+					strResult=strResult + "<td>"+HttpUtility.HtmlEncode(report.DestinationLocation) + "</td>" ; 
 					strResult=strResult + "</tr>"; 
 
 					strResult=strResult + "<tr>" ;
 					strResult=strResult + "<td><b>Original File Name</b></td>";
-					strResult=strResult + "<td>"+report.OriginalFileName + "</td>" ;
+					strResult=strResult + "<td>"+HttpUtility.HtmlEncode(report.OriginalFileName) + "</td>" ;
 					strResult=strResult + "</tr>" ;
 					if(report.NewFileName!=null ) 
 					{
 						strResult=strResult + "<tr>" ;
 						strResult=strResult + "<td><b>New File Name</b></td>";
-						strResult=strResult + "<td>"+report.NewFileName + "</td>" ;
+						strResult=strResult + "<td>"+HttpUtility.HtmlEncode(report.NewFileName) + "</td>" ;
 						strResult=strResult + "</tr>" ;
 					}
 					strResult=strResult + "<tr>" ;

@@ -50,10 +50,12 @@ namespace KUploadPlus.Tests
         [Fact]
         public async Task UploadOutsideTheLicenceAnswersTheWarningAndSavesNothing()
         {
-            var answer = await Upload(SiteFixture.UnlicensedUrl, Guid.NewGuid().ToString("N"), new byte[1000], "song.mp3");
+            var guid = Guid.NewGuid().ToString("N");
+            var answer = await Upload(SiteFixture.UnlicensedUrl, guid, new byte[1000], "song.mp3");
 
             Assert.Contains("Invalid License!", answer);
             Assert.False(File.Exists(site.SavedFile));
+            Assert.Contains("Invalid License!", await site.Client.GetStringAsync(SiteFixture.UnlicensedUrl + "Fileupload/WebForm2.aspx?guid=" + guid));
         }
 
         [Fact]
@@ -76,6 +78,7 @@ namespace KUploadPlus.Tests
         public async Task ProgressPageFollowsTheUploadWhileItRuns()
         {
             var guid = Guid.NewGuid().ToString("N");
+            Assert.Equal(0, Percentage(await site.Client.GetStringAsync(SiteFixture.Url + "Fileupload/WebForm2.aspx?guid=" + guid)));
             var (held, answer) = await HeldUpload(guid);
 
             var page = await WaitForProgress(guid, p => Percentage(p) > 0 && Percentage(p) < 100);
