@@ -106,7 +106,7 @@ namespace KFileUploadPlus
 			
 			if(TransferRate() != 0)
 			{				
-				nTotalTimeRequiredInSec = (int)(TotalBytes() / TransferRate());
+				nTotalTimeRequiredInSec = (int)(TotalBytes() / nTransferRate);
 			}
 			return nTotalTimeRequiredInSec;			
 		}
@@ -149,9 +149,10 @@ namespace KFileUploadPlus
 		/// </summary>
 		public string GetInfo( )
 		{			
-			if(UploadModule.GetStatus(guid) == null)
+			object status = UploadModule.GetStatus(guid);
+			if(status == null)
 				return "";
-			return UploadUtil.Status[(int)UploadModule.GetStatus(guid)];
+			return UploadUtil.Status[(int)status];
 		}
 		public bool CancelUpload()
 		{

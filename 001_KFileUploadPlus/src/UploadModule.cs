@@ -479,11 +479,13 @@ namespace KFileUploadPlus
 				StartTime=null;
 			}
 			// The upload's request and module objects are read only while its request runs;
-			// its progress and status stay for the progress page.
+			// its progress and status stay for the progress page. Clearing RequestKey keeps later
+			// requests on this module from taking the application lock to release them again.
 			if(RequestKey != null)
 			{
 				KRequest = null;
 				UploadModuleObject = null;
+				RequestKey = null;
 			}
 		}
 
