@@ -6,10 +6,10 @@ set -euo pipefail
 cd "$(dirname "$0")"
 LISTEN=${KUPLOAD_LISTEN:-127.0.0.1:8089}
 MONO_PORT=${KUPLOAD_MONO_PORT:-9089}
-SITE=$PWD/002_KUploadPlusDemo/src
+SITE=$PWD/KUploadPlusDemo/src
 RUN=$(mktemp -d)
 
-dotnet build -nologo -v q 002_KUploadPlusDemo/KUploadPlusDemo.csproj
+dotnet build -nologo -v q KUploadPlusDemo/KUploadPlusDemo.csproj
 mkdir -p "$SITE/temp" "$SITE/KUploadPlusDemo/test"
 chmod 755 "$RUN"
 

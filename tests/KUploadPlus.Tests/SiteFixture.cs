@@ -27,7 +27,7 @@ namespace KUploadPlus.Tests
             sites = new[] { Start(Url, 19089), Start(UnlicensedUrl, 19090) };
         }
 
-        public string Site => Path.Combine(Root, "002_KUploadPlusDemo", "src");
+        public string Site => Path.Combine(Root, "KUploadPlusDemo", "src");
         public string SavedFile => Path.Combine(Site, "KUploadPlusDemo", "test", "test.mp3");
         private string CancelPage => Path.Combine(Site, "CancelUpload.aspx");
 
