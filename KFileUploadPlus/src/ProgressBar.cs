@@ -115,12 +115,12 @@ namespace KFileUploadPlus
 		/// </summary>
 		public int Progress()
 		{
-			int nPersentComplete = 0;
+			int nPercentComplete = 0;
 			if(TotalBytes() != 0)
 			{
-				nPersentComplete = (int)(((double)UploadedBytes() / TotalBytes()) * 100);
+				nPercentComplete = (int)(((double)UploadedBytes() / TotalBytes()) * 100);
 			}			
-			return nPersentComplete;
+			return nPercentComplete;
 		}
 		/// <summary>
 		/// To Get Current File Name.

@@ -254,7 +254,7 @@ namespace KFileUploadPlus
 				}
 			}
 		}
-		private object TransfterRate
+		private object TransferRate
 		{
 			set
 			{
@@ -442,7 +442,7 @@ namespace KFileUploadPlus
 
 				UploadModuleObject = this;
 				UploadCompleted =false;
-				TransfterRate=2048; //just to check total time requried.
+				TransferRate=2048; //just to check total time requried.
 				this.Status = UploadStatus.Start;
 				StartTime= DateTime.Now.ToString();
 				if(!UploadUtil.IsValidLicense(HttpContext.Current.Request))
@@ -475,7 +475,7 @@ namespace KFileUploadPlus
 			{
 				TotalSize = null;
 				CurrentSize = null;
-				TransfterRate=null;
+				TransferRate=null;
 				StartTime=null;
 			}
 			// The upload's request and module objects are read only while its request runs;
@@ -501,7 +501,7 @@ namespace KFileUploadPlus
 			{
 				TotalSize = null;
 				CurrentSize = null;
-				TransfterRate=null;
+				TransferRate=null;
 				StartTime=null;
 			}
 		
