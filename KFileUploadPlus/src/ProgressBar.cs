@@ -74,8 +74,7 @@ namespace KFileUploadPlus
 		/// </summary>		
 		public bool IsUploadComplete( )
 		{
-			bool bComplete = false;			
-			bComplete = (bool)UploadModule.IsUploadCompleted(guid);
+			bool bComplete = (bool)UploadModule.IsUploadCompleted(guid);
 			if(bComplete == true)
 			{
 				System.Threading.Thread.Sleep(2000);
@@ -127,17 +126,15 @@ namespace KFileUploadPlus
 		/// </summary>	
 		public string CurrentFileName()
 		{
-			return (string)UploadModule.GetCurrentFileName(guid);;
+			return (string)UploadModule.GetCurrentFileName(guid);
 		}
 
 		public int TimeLeft()
 		{
-			string StartTime = this.StartTime();
-
 			DateTime CompleteTime;
-			if(!DateTime.TryParse(StartTime, out CompleteTime))
+			if(!DateTime.TryParse(this.StartTime(), out CompleteTime))
 				return TotalTimeRequired();
-			CompleteTime=CompleteTime.AddSeconds((double)this.TotalTimeRequired());
+			CompleteTime=CompleteTime.AddSeconds(this.TotalTimeRequired());
 
 			TimeSpan TimeLeftTmp=CompleteTime- DateTime.Now;
 			if(TimeLeftTmp.TotalSeconds<0)

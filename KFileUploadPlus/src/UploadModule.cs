@@ -420,7 +420,7 @@ namespace KFileUploadPlus
 			
 			HttpWorkerRequest wr = this.GetWorkerRequest(app.Context);
 			rwl = new ReaderWriterLock();
-			if (app.Context.Request.ContentType.ToString().ToLower().StartsWith("multipart/form-data") && app.Context.Request.ContentLength > 0)
+			if (app.Context.Request.ContentType.ToLower().StartsWith("multipart/form-data") && app.Context.Request.ContentLength > 0)
 			{				
 				uploadKey = app.Context.Request.QueryString["guid"] + "uploadprogress";
 				contentLengthKey = app.Context.Request.QueryString["guid"]+ "uploadlength";
@@ -459,7 +459,7 @@ namespace KFileUploadPlus
 					//Give Some Time For Progress Bar... timer!
 					Thread.Sleep(1000);
 				}
-				this.PushRequestToIIS(wr, ((KUploadRequest)GetCurrentRequest((string)app.Context.Request.QueryString["guid"])).GetPushData());
+				this.PushRequestToIIS(wr, ((KUploadRequest)GetCurrentRequest(app.Context.Request.QueryString["guid"])).GetPushData());
 				this.UploadCompleted=true;
 			}
 		}
@@ -525,8 +525,7 @@ namespace KFileUploadPlus
 		{
 			UploadUtil.WriteToLogFile("GetWorkerRequest",strLogFilePath);
 			IServiceProvider provider = HttpContext.Current;
-			HttpWorkerRequest wr = (HttpWorkerRequest)provider.GetService(typeof(HttpWorkerRequest));
-			return wr;
+			return (HttpWorkerRequest)provider.GetService(typeof(HttpWorkerRequest));
 		}
 		
 		/// <summary>
