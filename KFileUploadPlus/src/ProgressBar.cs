@@ -98,7 +98,7 @@ namespace KFileUploadPlus
 			return StartTime;
 		}
 		/// <summary>
-		/// To Get Totol Time Required For This File in Sec.
+		/// To Get Total Time Required For This File in Sec.
 		/// </summary>
 		public int TotalTimeRequired()
 		{

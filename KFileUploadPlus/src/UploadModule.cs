@@ -39,7 +39,7 @@ namespace KFileUploadPlus
 		public object Create(object parent, object configContext, XmlNode section)
 		{
 			///
-			/// This code gets the nessessary information out of
+			/// This code gets the necessary information out of
 			/// web.config to configure the module.
 			///
 			
@@ -442,7 +442,7 @@ namespace KFileUploadPlus
 
 				UploadModuleObject = this;
 				UploadCompleted =false;
-				TransferRate=2048; //just to check total time requried.
+				TransferRate=2048; //just to check total time required.
 				this.Status = UploadStatus.Start;
 				StartTime= DateTime.Now.ToString();
 				if(!UploadUtil.IsValidLicense(HttpContext.Current.Request))

@@ -30,7 +30,7 @@ namespace KFileUploadPlus
 			{
 			using(StreamWriter sw = File.AppendText(strPath))
 			{
-			sw.WriteLine(strLine);
+				sw.WriteLine(strLine);
 			}
 			}
 			catch(Exception ex)
@@ -44,7 +44,7 @@ namespace KFileUploadPlus
 			{
 			using(FileStream fs1 = new FileStream(strPath, FileMode.Append, FileAccess.Write,FileShare.ReadWrite,1024, true))
 			{
-			fs1.Write(b,0,b.Length); 
+				fs1.Write(b,0,b.Length); 
 			}
 			}
 			catch(Exception)
@@ -151,7 +151,7 @@ namespace KFileUploadPlus
 			return "<font color=red > Invalid License! \n You are not authorised to use this Copy. Please buy new KUpload copy from <a href='http://www.valmerio.example'>ValmeRio.example</a>. Thank you </font>";
 		}
 		/// <summary>
-		/// To Convet Virtual Path To Absolute Path
+		/// To Convert Virtual Path To Absolute Path
 		/// </summary>
 		public static string ToAbsolutePath(string strVirtualPath,HttpRequest objRequest)
 		{
